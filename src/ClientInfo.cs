@@ -1,0 +1,325 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Reflection;
+using log4net;
+using Microsoft.Data.Sqlite;
+using Newtonsoft.Json.Linq;
+
+/// <summary>
+/// Holds every piece of state in statics, so all callers share one connection, one record cache and
+/// one name index.
+/// </summary>
+internal sealed class ClientInfo
+{
+    private static SqliteConnection connection;
+
+    private static Dictionary<string, JObject> cache;
+
+    public ClientInfo()
+    {
+    }
+
+    private static string baseConnectionString;
+
+    private static string connectionString;
+
+    private static readonly ILog Log;
+
+    private static Dictionary<string, string> keysByName;
+
+    static ClientInfo()
+    {
+        baseConnectionString = StringLookup.DecodeString(-886302163);
+        // Starts as the base string and is replaced on each Connect by one that adds the open mode
+        // and password.
+        connectionString = ClientInfo.baseConnectionString;
+        ClientInfo.Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+        keysByName = new Dictionary<string, string>();
+    }
+
+    public static bool ConnectAndEnsureSchema()
+    {
+        // Short-circuits, so the schema is not touched when the connection cannot be opened.
+        return ClientInfo.Connect() && ClientInfo.EnsureSchema();
+    }
+
+    private static bool Connect()
+    {
+        try
+        {
+            SqliteConnectionStringBuilder sqliteConnectionStringBuilder = new SqliteConnectionStringBuilder(ClientInfo.baseConnectionString)
+            {
+                Mode = SqliteOpenMode.ReadWriteCreate,
+                Password = Helpers.GetShortId()
+            };
+            ClientInfo.connectionString = sqliteConnectionStringBuilder.ToString();
+            // A new connection is opened only when none is open, yet the connection string is
+            // rebuilt on each call.
+            if (ClientInfo.connection == null || ClientInfo.connection.State != ConnectionState.Open)
+            {
+                ClientInfo.connection = new SqliteConnection(ClientInfo.connectionString);
+                ClientInfo.connection.Open();
+            }
+            // Runs on every Connect, so each public operation below waits at least 300 ms.
+            System.Threading.Thread.Sleep(300);
+        }
+        catch (Exception exception)
+        {
+            Helpers.LogError(ClientInfo.Log, exception);
+            return false;
+        }
+        return true;
+    }
+
+    private static bool EnsureSchema()
+    {
+        try
+        {
+            // If the first command throws, the second never runs.
+            new SqliteCommand(StringLookup.DecodeString(-886301710), ClientInfo.connection).ExecuteNonQuery();
+            new SqliteCommand(StringLookup.DecodeString(-886301842), ClientInfo.connection).ExecuteNonQuery();
+        }
+        catch (Exception exception)
+        {
+            Helpers.LogError(ClientInfo.Log, exception);
+            return false;
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Doubles single quotes so the value fits inside a single-quoted SQL literal, e.g. O'Brien
+    /// becomes O''Brien; null stays null.
+    /// </summary>
+    private static string Escape(string value)
+    {
+        return value == null ? null : value.Replace("'", "''");
+    }
+
+    public static void Save(string idvendedor, JObject datos)
+    {
+        try
+        {
+            // If the field is absent, GetValue gives null and ToString throws, so the record is
+            // only logged and not saved.
+            if (!string.IsNullOrEmpty((datos.GetValue(StringLookup.DecodeString(-886303064))).ToString()))
+            {
+                // Find needs the cache built by GetAll; when it is still null, Find returns null
+                // and the cache write below throws.
+                if (ClientInfo.Find(idvendedor) != null)
+                {
+                    ClientInfo.Update(idvendedor, datos);
+                }
+                else
+                {
+                    ClientInfo.Insert(idvendedor, datos);
+                }
+                // Runs even when Insert or Update logged a failure, because both catch their own
+                // exceptions.
+                ClientInfo.cache[idvendedor] = datos;
+            }
+        }
+        catch (Exception exception)
+        {
+            Helpers.LogError(ClientInfo.Log, exception);
+        }
+    }
+
+    private static void Insert(string idvendedor, JObject datos)
+    {
+        try
+        {
+            ClientInfo.Connect();
+            new SqliteCommand(string.Concat(new string[] { StringLookup.DecodeString(-886301897), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301463), ClientInfo.Escape(datos.ToString()), StringLookup.DecodeString(-886301442) }), ClientInfo.connection).ExecuteNonQuery();
+        }
+        catch (Exception exception)
+        {
+            Helpers.LogError(ClientInfo.Log, exception);
+        }
+    }
+
+    private static void Update(string idvendedor, JObject datos)
+    {
+        try
+        {
+            ClientInfo.Connect();
+            new SqliteCommand(string.Concat(new string[] { StringLookup.DecodeString(-886301499), ClientInfo.Escape(datos.ToString()), StringLookup.DecodeString(-886301524), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301556) }), ClientInfo.connection).ExecuteNonQuery();
+        }
+        catch (Exception exception)
+        {
+            Helpers.LogError(ClientInfo.Log, exception);
+        }
+    }
+
+    public static Dictionary<string, JObject> GetAll()
+    {
+        try
+        {
+            // Loads only once. If a read fails partway, or a duplicate key makes Add throw, the
+            // partial cache stays and is never reloaded.
+            if (ClientInfo.cache == null)
+            {
+                ClientInfo.cache = new Dictionary<string, JObject>();
+                ClientInfo.Connect();
+                SqliteDataReader sqliteDataReader = new SqliteCommand(StringLookup.DecodeString(-886301548), ClientInfo.connection).ExecuteReader();
+                while (sqliteDataReader.Read())
+                {
+                    ClientInfo.cache.Add((sqliteDataReader[StringLookup.DecodeString(-886302918)]).ToString(), JObject.Parse((sqliteDataReader[StringLookup.DecodeString(-886301577)]).ToString()));
+                }
+            }
+        }
+        catch (Exception exception)
+        {
+            Helpers.LogError(ClientInfo.Log, exception);
+        }
+        // The live cache instance is returned, so changes made by callers change the cache.
+        return ClientInfo.cache;
+    }
+
+    public static JObject Find(string idvendedor)
+    {
+        JObject jObject = null;
+        try
+        {
+            if (!ClientInfo.cache.ContainsKey(idvendedor))
+            {
+                ClientInfo.Connect();
+                SqliteDataReader sqliteDataReader = new SqliteCommand(string.Concat(StringLookup.DecodeString(-886301626), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301556)), ClientInfo.connection).ExecuteReader();
+                if (sqliteDataReader.Read())
+                {
+                    // Stored under the key read from the row; if it differs from idvendedor, the
+                    // lookup below still returns null.
+                    ClientInfo.cache.Add((sqliteDataReader[StringLookup.DecodeString(-886302918)]).ToString(), JObject.Parse((sqliteDataReader[StringLookup.DecodeString(-886301577)]).ToString()));
+                }
+            }
+            // Misses are not cached, so each lookup of an absent id queries the database again.
+            ClientInfo.cache.TryGetValue(idvendedor, out jObject);
+        }
+        catch (Exception exception)
+        {
+            Helpers.LogError(ClientInfo.Log, exception);
+        }
+        return jObject;
+    }
+
+    public static void Delete(string idvendedor)
+    {
+        try
+        {
+            ClientInfo.Connect();
+            new SqliteCommand(string.Concat(StringLookup.DecodeString(-886301645), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301556)), ClientInfo.connection).ExecuteNonQuery();
+            // The entry is removed only after the delete succeeded, and keysByName keeps any
+            // mapping to this id.
+            ClientInfo.cache.Remove(idvendedor);
+        }
+        catch (Exception exception)
+        {
+            Helpers.LogError(ClientInfo.Log, exception);
+        }
+    }
+
+    public static string FindKeyByName(string vendedor)
+    {
+        string key = string.Empty;
+        try
+        {
+            // Searches the cache only, never the database. Once added, a name keeps its key even
+            // after Delete.
+            if (!ClientInfo.keysByName.ContainsKey(vendedor))
+            {
+                foreach (KeyValuePair<string, JObject> keyValuePair in ClientInfo.cache)
+                {
+                    if (!vendedor.Equals((keyValuePair.Value.GetValue(StringLookup.DecodeString(-886302491))).ToString()))
+                    {
+                        continue;
+                    }
+                    // When a second record has the same name, Add throws and this call returns
+                    // string.Empty. Later calls return the first key.
+                    ClientInfo.keysByName.Add(vendedor, (keyValuePair.Value.GetValue(StringLookup.DecodeString(-886302918))).ToString());
+                }
+            }
+            // Sets key to null when no record matched, so callers get null rather than
+            // string.Empty.
+            ClientInfo.keysByName.TryGetValue(vendedor, out key);
+        }
+        catch (Exception exception)
+        {
+            Helpers.LogError(ClientInfo.Log, exception);
+        }
+        return key;
+    }
+
+    public static void ClearRecords(string idvendedor)
+    {
+        try
+        {
+            ClientInfo.Connect();
+            new SqliteCommand(StringLookup.DecodeString(-886301214), ClientInfo.connection).ExecuteNonQuery();
+            // Runs only if the first command succeeded. Neither the cache nor keysByName changes
+            // here.
+            new SqliteCommand(string.Concat(StringLookup.DecodeString(-886301241), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301442)), ClientInfo.connection).ExecuteNonQuery();
+        }
+        catch (Exception exception)
+        {
+            Helpers.LogError(ClientInfo.Log, exception);
+        }
+    }
+
+    public static bool SetField(string idvendedor, string mac)
+    {
+        try
+        {
+            ClientInfo.Connect();
+            // idvendedor goes before the middle fragment and mac after it, the reverse of Update's
+            // order around the same fragment.
+            new SqliteCommand(string.Concat(new string[] { StringLookup.DecodeString(-886301261), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301524), ClientInfo.Escape(mac), StringLookup.DecodeString(-886301556) }), ClientInfo.connection).ExecuteNonQuery();
+        }
+        catch (Exception exception)
+        {
+            Helpers.LogError(ClientInfo.Log, exception);
+            // true means only that no exception occurred, including when no row matched.
+            return false;
+        }
+        return true;
+    }
+
+    public static string ReadFirstValue()
+    {
+        string str = string.Empty;
+        try
+        {
+            ClientInfo.Connect();
+            SqliteDataReader sqliteDataReader = new SqliteCommand(StringLookup.DecodeString(-886301286), ClientInfo.connection).ExecuteReader();
+            if (sqliteDataReader.Read())
+            {
+                // A database NULL becomes string.Empty through DBNull.ToString.
+                str = (sqliteDataReader[StringLookup.DecodeString(-886301315)]).ToString();
+            }
+        }
+        catch (Exception exception)
+        {
+            Helpers.LogError(ClientInfo.Log, exception);
+        }
+        return str;
+    }
+
+    public static string ReadValue(string idvendedor)
+    {
+        string str = string.Empty;
+        try
+        {
+            ClientInfo.Connect();
+            SqliteDataReader sqliteDataReader = new SqliteCommand(string.Concat(StringLookup.DecodeString(-886301368), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301556)), ClientInfo.connection).ExecuteReader();
+            if (sqliteDataReader.Read())
+            {
+                str = (sqliteDataReader[StringLookup.DecodeString(-886301434)]).ToString();
+            }
+        }
+        catch (Exception exception)
+        {
+            Helpers.LogError(ClientInfo.Log, exception);
+        }
+        return str;
+    }
+}
