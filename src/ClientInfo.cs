@@ -97,7 +97,7 @@ internal sealed class ClientInfo
         return value == null ? null : value.Replace("'", "''");
     }
 
-    public static void Save(string idvendedor, JObject datos)
+    public static void UpdateDriver(string idvendedor, JObject datos)
     {
         try
         {
@@ -105,9 +105,9 @@ internal sealed class ClientInfo
             // only logged and not saved.
             if (!string.IsNullOrEmpty((datos.GetValue(StringLookup.DecodeString(-886303064))).ToString()))
             {
-                // Find needs the cache built by GetAll; when it is still null, Find returns null
-                // and the cache write below throws.
-                if (ClientInfo.Find(idvendedor) != null)
+                // GetDriverJson needs the cache built by GetDictDriver; when it is still null,
+                // GetDriverJson returns null and the cache write below throws.
+                if (ClientInfo.GetDriverJson(idvendedor) != null)
                 {
                     ClientInfo.Update(idvendedor, datos);
                 }
@@ -152,7 +152,7 @@ internal sealed class ClientInfo
         }
     }
 
-    public static Dictionary<string, JObject> GetAll()
+    public static Dictionary<string, JObject> GetDictDriver()
     {
         try
         {
@@ -177,7 +177,7 @@ internal sealed class ClientInfo
         return ClientInfo.cache;
     }
 
-    public static JObject Find(string idvendedor)
+    public static JObject GetDriverJson(string idvendedor)
     {
         JObject jObject = null;
         try

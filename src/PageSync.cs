@@ -20,6 +20,23 @@ internal sealed class PageSync
         ,{ "vxu_Switch_LowDensity_WinperipheralAPI","DS9208"}
     };
 
+    public static void Start()
+    {
+        try
+        {
+            nativeBridge = new NativeBridge();
+            ((ICoreScannerEvents)nativeBridge).BarcodeEvent += StampEntries;
+            ((ICoreScannerEvents)nativeBridge).PNPEvent += ScheduleRetry;
+            ((ICoreScannerEvents)nativeBridge).ScanRMDEvent += HandleStatusCode;
+            IsEnabled = true;
+            SyncPages(false);
+        }
+        catch (Exception ex)
+        {
+            Helpers.LogError(log, ex);
+        }
+    }
+
     public static void ScheduleRetry(short shostType, ref string host)
     {
         try
