@@ -162,7 +162,7 @@ internal sealed class ClientInfo
             {
                 ClientInfo.cache = new Dictionary<string, JObject>();
                 ClientInfo.Connect();
-                SqliteDataReader sqliteDataReader = new SqliteCommand(StringLookup.DecodeString(-886301548), ClientInfo.connection).ExecuteReader();
+                using SqliteDataReader sqliteDataReader = new SqliteCommand(StringLookup.DecodeString(-886301548), ClientInfo.connection).ExecuteReader();
                 while (sqliteDataReader.Read())
                 {
                     ClientInfo.cache.Add((sqliteDataReader[StringLookup.DecodeString(-886302918)]).ToString(), JObject.Parse((sqliteDataReader[StringLookup.DecodeString(-886301577)]).ToString()));
@@ -185,7 +185,7 @@ internal sealed class ClientInfo
             if (!ClientInfo.cache.ContainsKey(idvendedor))
             {
                 ClientInfo.Connect();
-                SqliteDataReader sqliteDataReader = new SqliteCommand(string.Concat(StringLookup.DecodeString(-886301626), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301556)), ClientInfo.connection).ExecuteReader();
+                using SqliteDataReader sqliteDataReader = new SqliteCommand(string.Concat(StringLookup.DecodeString(-886301626), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301556)), ClientInfo.connection).ExecuteReader();
                 if (sqliteDataReader.Read())
                 {
                     // Stored under the key read from the row; if it differs from idvendedor, the
@@ -209,9 +209,10 @@ internal sealed class ClientInfo
         {
             ClientInfo.Connect();
             new SqliteCommand(string.Concat(StringLookup.DecodeString(-886301645), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301556)), ClientInfo.connection).ExecuteNonQuery();
-            // The entry is removed only after the delete succeeded, and keysByName keeps any
-            // mapping to this id.
+            // The entry and the name that maps to this id are removed only after the delete
+            // succeeded.
             ClientInfo.cache.Remove(idvendedor);
+            ClientInfo.keysByName.Remove(Helpers.FindKeyByValue(ClientInfo.keysByName, idvendedor) ?? string.Empty);
         }
         catch (Exception exception)
         {
@@ -224,8 +225,8 @@ internal sealed class ClientInfo
         string key = string.Empty;
         try
         {
-            // Searches the cache only, never the database. Once added, a name keeps its key even
-            // after Delete.
+            // Searches the cache only, never the database. Once added, a name keeps its key until
+            // Delete.
             if (!ClientInfo.keysByName.ContainsKey(vendedor))
             {
                 foreach (KeyValuePair<string, JObject> keyValuePair in ClientInfo.cache)
@@ -234,9 +235,9 @@ internal sealed class ClientInfo
                     {
                         continue;
                     }
-                    // When a second record has the same name, Add throws and this call returns
-                    // string.Empty. Later calls return the first key.
+                    // When records share the name, the first one's key is kept.
                     ClientInfo.keysByName.Add(vendedor, (keyValuePair.Value.GetValue(StringLookup.DecodeString(-886302918))).ToString());
+                    break;
                 }
             }
             // Sets key to null when no record matched, so callers get null rather than
@@ -290,7 +291,7 @@ internal sealed class ClientInfo
         try
         {
             ClientInfo.Connect();
-            SqliteDataReader sqliteDataReader = new SqliteCommand(StringLookup.DecodeString(-886301286), ClientInfo.connection).ExecuteReader();
+            using SqliteDataReader sqliteDataReader = new SqliteCommand(StringLookup.DecodeString(-886301286), ClientInfo.connection).ExecuteReader();
             if (sqliteDataReader.Read())
             {
                 // A database NULL becomes string.Empty through DBNull.ToString.
@@ -310,7 +311,7 @@ internal sealed class ClientInfo
         try
         {
             ClientInfo.Connect();
-            SqliteDataReader sqliteDataReader = new SqliteCommand(string.Concat(StringLookup.DecodeString(-886301368), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301556)), ClientInfo.connection).ExecuteReader();
+            using SqliteDataReader sqliteDataReader = new SqliteCommand(string.Concat(StringLookup.DecodeString(-886301368), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301556)), ClientInfo.connection).ExecuteReader();
             if (sqliteDataReader.Read())
             {
                 str = (sqliteDataReader[StringLookup.DecodeString(-886301434)]).ToString();
