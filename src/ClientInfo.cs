@@ -30,7 +30,7 @@ internal sealed class ClientInfo
 
     static ClientInfo()
     {
-        baseConnectionString = StringLookup.DecodeString(-886302163);
+        baseConnectionString = StringLookup.Get(-886302163);
         // Starts as the base string and is replaced on each Connect by one that adds the open mode
         // and password.
         connectionString = ClientInfo.baseConnectionString;
@@ -77,8 +77,8 @@ internal sealed class ClientInfo
         try
         {
             // If the first command throws, the second never runs.
-            new SqliteCommand(StringLookup.DecodeString(-886301710), ClientInfo.connection).ExecuteNonQuery();
-            new SqliteCommand(StringLookup.DecodeString(-886301842), ClientInfo.connection).ExecuteNonQuery();
+            new SqliteCommand(StringLookup.Get(-886301710), ClientInfo.connection).ExecuteNonQuery();
+            new SqliteCommand(StringLookup.Get(-886301842), ClientInfo.connection).ExecuteNonQuery();
         }
         catch (Exception exception)
         {
@@ -103,7 +103,7 @@ internal sealed class ClientInfo
         {
             // If the field is absent, GetValue gives null and ToString throws, so the record is
             // only logged and not saved.
-            if (!string.IsNullOrEmpty((datos.GetValue(StringLookup.DecodeString(-886303064))).ToString()))
+            if (!string.IsNullOrEmpty((datos.GetValue(StringLookup.Get(-886303064))).ToString()))
             {
                 // GetDriverJson needs the cache built by GetDictDriver; when it is still null,
                 // GetDriverJson returns null and the cache write below throws.
@@ -131,7 +131,7 @@ internal sealed class ClientInfo
         try
         {
             ClientInfo.Connect();
-            new SqliteCommand(string.Concat(new string[] { StringLookup.DecodeString(-886301897), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301463), ClientInfo.Escape(datos.ToString()), StringLookup.DecodeString(-886301442) }), ClientInfo.connection).ExecuteNonQuery();
+            new SqliteCommand(string.Concat(new string[] { StringLookup.Get(-886301897), ClientInfo.Escape(idvendedor), StringLookup.Get(-886301463), ClientInfo.Escape(datos.ToString()), StringLookup.Get(-886301442) }), ClientInfo.connection).ExecuteNonQuery();
         }
         catch (Exception exception)
         {
@@ -144,7 +144,7 @@ internal sealed class ClientInfo
         try
         {
             ClientInfo.Connect();
-            new SqliteCommand(string.Concat(new string[] { StringLookup.DecodeString(-886301499), ClientInfo.Escape(datos.ToString()), StringLookup.DecodeString(-886301524), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301556) }), ClientInfo.connection).ExecuteNonQuery();
+            new SqliteCommand(string.Concat(new string[] { StringLookup.Get(-886301499), ClientInfo.Escape(datos.ToString()), StringLookup.Get(-886301524), ClientInfo.Escape(idvendedor), StringLookup.Get(-886301556) }), ClientInfo.connection).ExecuteNonQuery();
         }
         catch (Exception exception)
         {
@@ -162,10 +162,10 @@ internal sealed class ClientInfo
             {
                 ClientInfo.cache = new Dictionary<string, JObject>();
                 ClientInfo.Connect();
-                using SqliteDataReader sqliteDataReader = new SqliteCommand(StringLookup.DecodeString(-886301548), ClientInfo.connection).ExecuteReader();
+                using SqliteDataReader sqliteDataReader = new SqliteCommand(StringLookup.Get(-886301548), ClientInfo.connection).ExecuteReader();
                 while (sqliteDataReader.Read())
                 {
-                    ClientInfo.cache.Add((sqliteDataReader[StringLookup.DecodeString(-886302918)]).ToString(), JObject.Parse((sqliteDataReader[StringLookup.DecodeString(-886301577)]).ToString()));
+                    ClientInfo.cache.Add((sqliteDataReader[StringLookup.Get(-886302918)]).ToString(), JObject.Parse((sqliteDataReader[StringLookup.Get(-886301577)]).ToString()));
                 }
             }
         }
@@ -185,12 +185,12 @@ internal sealed class ClientInfo
             if (!ClientInfo.cache.ContainsKey(idvendedor))
             {
                 ClientInfo.Connect();
-                using SqliteDataReader sqliteDataReader = new SqliteCommand(string.Concat(StringLookup.DecodeString(-886301626), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301556)), ClientInfo.connection).ExecuteReader();
+                using SqliteDataReader sqliteDataReader = new SqliteCommand(string.Concat(StringLookup.Get(-886301626), ClientInfo.Escape(idvendedor), StringLookup.Get(-886301556)), ClientInfo.connection).ExecuteReader();
                 if (sqliteDataReader.Read())
                 {
                     // Stored under the key read from the row; if it differs from idvendedor, the
                     // lookup below still returns null.
-                    ClientInfo.cache.Add((sqliteDataReader[StringLookup.DecodeString(-886302918)]).ToString(), JObject.Parse((sqliteDataReader[StringLookup.DecodeString(-886301577)]).ToString()));
+                    ClientInfo.cache.Add((sqliteDataReader[StringLookup.Get(-886302918)]).ToString(), JObject.Parse((sqliteDataReader[StringLookup.Get(-886301577)]).ToString()));
                 }
             }
             // Misses are not cached, so each lookup of an absent id queries the database again.
@@ -208,7 +208,7 @@ internal sealed class ClientInfo
         try
         {
             ClientInfo.Connect();
-            new SqliteCommand(string.Concat(StringLookup.DecodeString(-886301645), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301556)), ClientInfo.connection).ExecuteNonQuery();
+            new SqliteCommand(string.Concat(StringLookup.Get(-886301645), ClientInfo.Escape(idvendedor), StringLookup.Get(-886301556)), ClientInfo.connection).ExecuteNonQuery();
             // The entry and the name that maps to this id are removed only after the delete
             // succeeded.
             ClientInfo.cache.Remove(idvendedor);
@@ -231,12 +231,12 @@ internal sealed class ClientInfo
             {
                 foreach (KeyValuePair<string, JObject> keyValuePair in ClientInfo.cache)
                 {
-                    if (!vendedor.Equals((keyValuePair.Value.GetValue(StringLookup.DecodeString(-886302491))).ToString()))
+                    if (!vendedor.Equals((keyValuePair.Value.GetValue(StringLookup.Get(-886302491))).ToString()))
                     {
                         continue;
                     }
                     // When records share the name, the first one's key is kept.
-                    ClientInfo.keysByName.Add(vendedor, (keyValuePair.Value.GetValue(StringLookup.DecodeString(-886302918))).ToString());
+                    ClientInfo.keysByName.Add(vendedor, (keyValuePair.Value.GetValue(StringLookup.Get(-886302918))).ToString());
                     break;
                 }
             }
@@ -256,10 +256,10 @@ internal sealed class ClientInfo
         try
         {
             ClientInfo.Connect();
-            new SqliteCommand(StringLookup.DecodeString(-886301214), ClientInfo.connection).ExecuteNonQuery();
+            new SqliteCommand(StringLookup.Get(-886301214), ClientInfo.connection).ExecuteNonQuery();
             // Runs only if the first command succeeded. Neither the cache nor keysByName changes
             // here.
-            new SqliteCommand(string.Concat(StringLookup.DecodeString(-886301241), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301442)), ClientInfo.connection).ExecuteNonQuery();
+            new SqliteCommand(string.Concat(StringLookup.Get(-886301241), ClientInfo.Escape(idvendedor), StringLookup.Get(-886301442)), ClientInfo.connection).ExecuteNonQuery();
         }
         catch (Exception exception)
         {
@@ -274,7 +274,7 @@ internal sealed class ClientInfo
             ClientInfo.Connect();
             // idvendedor goes before the middle fragment and mac after it, the reverse of Update's
             // order around the same fragment.
-            new SqliteCommand(string.Concat(new string[] { StringLookup.DecodeString(-886301261), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301524), ClientInfo.Escape(mac), StringLookup.DecodeString(-886301556) }), ClientInfo.connection).ExecuteNonQuery();
+            new SqliteCommand(string.Concat(new string[] { StringLookup.Get(-886301261), ClientInfo.Escape(idvendedor), StringLookup.Get(-886301524), ClientInfo.Escape(mac), StringLookup.Get(-886301556) }), ClientInfo.connection).ExecuteNonQuery();
         }
         catch (Exception exception)
         {
@@ -291,11 +291,11 @@ internal sealed class ClientInfo
         try
         {
             ClientInfo.Connect();
-            using SqliteDataReader sqliteDataReader = new SqliteCommand(StringLookup.DecodeString(-886301286), ClientInfo.connection).ExecuteReader();
+            using SqliteDataReader sqliteDataReader = new SqliteCommand(StringLookup.Get(-886301286), ClientInfo.connection).ExecuteReader();
             if (sqliteDataReader.Read())
             {
                 // A database NULL becomes string.Empty through DBNull.ToString.
-                str = (sqliteDataReader[StringLookup.DecodeString(-886301315)]).ToString();
+                str = (sqliteDataReader[StringLookup.Get(-886301315)]).ToString();
             }
         }
         catch (Exception exception)
@@ -311,10 +311,10 @@ internal sealed class ClientInfo
         try
         {
             ClientInfo.Connect();
-            using SqliteDataReader sqliteDataReader = new SqliteCommand(string.Concat(StringLookup.DecodeString(-886301368), ClientInfo.Escape(idvendedor), StringLookup.DecodeString(-886301556)), ClientInfo.connection).ExecuteReader();
+            using SqliteDataReader sqliteDataReader = new SqliteCommand(string.Concat(StringLookup.Get(-886301368), ClientInfo.Escape(idvendedor), StringLookup.Get(-886301556)), ClientInfo.connection).ExecuteReader();
             if (sqliteDataReader.Read())
             {
-                str = (sqliteDataReader[StringLookup.DecodeString(-886301434)]).ToString();
+                str = (sqliteDataReader[StringLookup.Get(-886301434)]).ToString();
             }
         }
         catch (Exception exception)

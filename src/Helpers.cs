@@ -30,7 +30,7 @@ internal sealed class Helpers
         }
 
         int tryVal = defaultVal;
-        CultureInfo enUS = new CultureInfo(StringLookup.ix(-886306832));
+        CultureInfo enUS = new CultureInfo(StringLookup.Get(-886306832));
         if (int.TryParse(input, NumberStyles.Any, enUS, out tryVal))
         {
             return tryVal;
@@ -122,7 +122,7 @@ internal sealed class Helpers
     {
         try
         {
-            string pattern = StringLookup.ix(-886306876);
+            string pattern = StringLookup.Get(-886306876);
 
             return Regex.Replace(input, pattern, string.Empty, RegexOptions.Compiled);
         }
@@ -138,7 +138,7 @@ internal sealed class Helpers
         try
         {
             if (String.IsNullOrWhiteSpace(input)) return input;
-            return input.Replace(StringLookup.ix(-886306861), string.Empty).Replace(StringLookup.ix(-886306901), string.Empty);
+            return input.Replace(StringLookup.Get(-886306861), string.Empty).Replace(StringLookup.Get(-886306901), string.Empty);
         }
         catch (Exception ex)
         {
@@ -155,7 +155,7 @@ internal sealed class Helpers
             char[] stringChars = new char[len];
             for (int i = 0; i < len; i++)
             {
-                stringChars[i] = StringLookup.ix(-886306941)[random.Next(0, 35)];
+                stringChars[i] = StringLookup.Get(-886306941)[random.Next(0, 35)];
             }
             return new string(stringChars);
         }
@@ -180,7 +180,7 @@ internal sealed class Helpers
                     rng.GetBytes(randomBytes);
                     for (int i = 0; i < len; i++)
                     {
-                        stringChars[i] = StringLookup.ix(-886306941)[randomBytes[i] % 35];
+                        stringChars[i] = StringLookup.Get(-886306941)[randomBytes[i] % 35];
                     }
                 }
                 CachedKey = new String(stringChars);
@@ -198,7 +198,7 @@ internal sealed class Helpers
         try
         {
             uri = uri.Trim();
-            Directory.CreateDirectory(uri.Substring(0, uri.LastIndexOf(StringLookup.ix(-886306967))) + StringLookup.ix(-886306967));
+            Directory.CreateDirectory(uri.Substring(0, uri.LastIndexOf(StringLookup.Get(-886306967))) + StringLookup.Get(-886306967));
             using (WebClient client = new WebClient())
             {
                 client.DownloadFile(uri, saveTo);
@@ -332,16 +332,16 @@ internal sealed class Helpers
         string serialNumber = string.Empty;
         try
         {
-            ManagementClass managementClass = new ManagementClass(StringLookup.ix(-886306959));
+            ManagementClass managementClass = new ManagementClass(StringLookup.Get(-886306959));
             ManagementObjectCollection moc = managementClass.GetInstances();
             foreach (ManagementObject manObj in moc)
             {
                 foreach (PropertyData prop in manObj.Properties)
                 {
-                    if (prop.Name.Equals(StringLookup.ix(-886306997)))
+                    if (prop.Name.Equals(StringLookup.Get(-886306997)))
                     {
                         string tempVal = prop.Value.ToString();
-                        serialNumber = !(string.IsNullOrWhiteSpace(tempVal) || tempVal.Equals(StringLookup.ix(-886302503))) ? tempVal : serialNumber;
+                        serialNumber = !(string.IsNullOrWhiteSpace(tempVal) || tempVal.Equals(StringLookup.Get(-886302503))) ? tempVal : serialNumber;
                         return serialNumber;
                     }
                 }
@@ -359,7 +359,7 @@ internal sealed class Helpers
         try
         {
             Ping pingSender = new Ping();
-            PingReply reply = pingSender.Send(StringLookup.ix(-886306984), 1000);
+            PingReply reply = pingSender.Send(StringLookup.Get(-886306984), 1000);
             if (reply.Status == IPStatus.Success)
             {
                 return true;

@@ -8,14 +8,4 @@ internal sealed class StringLookup
     {
         return string.Empty;
     }
-
-    public static string ix(int id)
-    {
-        return string.Empty;
-    }
-
-    public static string DecodeString(int id)
-    {
-        return string.Empty;
-    }
 }
