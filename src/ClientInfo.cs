@@ -97,27 +97,27 @@ internal sealed class ClientInfo
         return value == null ? null : value.Replace("'", "''");
     }
 
-    public static void UpdateDriver(string idvendedor, JObject datos)
+    public static void UpdateDriver(string id, JObject entry)
     {
         try
         {
             // If the field is absent, GetValue gives null and ToString throws, so the record is
             // only logged and not saved.
-            if (!string.IsNullOrEmpty((datos.GetValue(StringLookup.Get(-886303064))).ToString()))
+            if (!string.IsNullOrEmpty((entry.GetValue(StringLookup.Get(-886303064))).ToString()))
             {
                 // GetDriverJson needs the cache built by GetDictDriver; when it is still null,
                 // GetDriverJson returns null and the cache write below throws.
-                if (ClientInfo.GetDriverJson(idvendedor) != null)
+                if (ClientInfo.GetDriverJson(id) != null)
                 {
-                    ClientInfo.Update(idvendedor, datos);
+                    ClientInfo.Update(id, entry);
                 }
                 else
                 {
-                    ClientInfo.Insert(idvendedor, datos);
+                    ClientInfo.Insert(id, entry);
                 }
                 // Runs even when Insert or Update logged a failure, because both catch their own
                 // exceptions.
-                ClientInfo.cache[idvendedor] = datos;
+                ClientInfo.cache[id] = entry;
             }
         }
         catch (Exception exception)
@@ -126,12 +126,12 @@ internal sealed class ClientInfo
         }
     }
 
-    private static void Insert(string idvendedor, JObject datos)
+    private static void Insert(string id, JObject entry)
     {
         try
         {
             ClientInfo.Connect();
-            new SqliteCommand(string.Concat(new string[] { StringLookup.Get(-886301897), ClientInfo.Escape(idvendedor), StringLookup.Get(-886301463), ClientInfo.Escape(datos.ToString()), StringLookup.Get(-886301442) }), ClientInfo.connection).ExecuteNonQuery();
+            new SqliteCommand(string.Concat(new string[] { StringLookup.Get(-886301897), ClientInfo.Escape(id), StringLookup.Get(-886301463), ClientInfo.Escape(entry.ToString()), StringLookup.Get(-886301442) }), ClientInfo.connection).ExecuteNonQuery();
         }
         catch (Exception exception)
         {
@@ -139,12 +139,12 @@ internal sealed class ClientInfo
         }
     }
 
-    private static void Update(string idvendedor, JObject datos)
+    private static void Update(string id, JObject entry)
     {
         try
         {
             ClientInfo.Connect();
-            new SqliteCommand(string.Concat(new string[] { StringLookup.Get(-886301499), ClientInfo.Escape(datos.ToString()), StringLookup.Get(-886301524), ClientInfo.Escape(idvendedor), StringLookup.Get(-886301556) }), ClientInfo.connection).ExecuteNonQuery();
+            new SqliteCommand(string.Concat(new string[] { StringLookup.Get(-886301499), ClientInfo.Escape(entry.ToString()), StringLookup.Get(-886301524), ClientInfo.Escape(id), StringLookup.Get(-886301556) }), ClientInfo.connection).ExecuteNonQuery();
         }
         catch (Exception exception)
         {
@@ -177,24 +177,24 @@ internal sealed class ClientInfo
         return ClientInfo.cache;
     }
 
-    public static JObject GetDriverJson(string idvendedor)
+    public static JObject GetDriverJson(string id)
     {
         JObject jObject = null;
         try
         {
-            if (!ClientInfo.cache.ContainsKey(idvendedor))
+            if (!ClientInfo.cache.ContainsKey(id))
             {
                 ClientInfo.Connect();
-                using SqliteDataReader sqliteDataReader = new SqliteCommand(string.Concat(StringLookup.Get(-886301626), ClientInfo.Escape(idvendedor), StringLookup.Get(-886301556)), ClientInfo.connection).ExecuteReader();
+                using SqliteDataReader sqliteDataReader = new SqliteCommand(string.Concat(StringLookup.Get(-886301626), ClientInfo.Escape(id), StringLookup.Get(-886301556)), ClientInfo.connection).ExecuteReader();
                 if (sqliteDataReader.Read())
                 {
-                    // Stored under the key read from the row; if it differs from idvendedor, the
+                    // Stored under the key read from the row; if it differs from id, the
                     // lookup below still returns null.
                     ClientInfo.cache.Add((sqliteDataReader[StringLookup.Get(-886302918)]).ToString(), JObject.Parse((sqliteDataReader[StringLookup.Get(-886301577)]).ToString()));
                 }
             }
             // Misses are not cached, so each lookup of an absent id queries the database again.
-            ClientInfo.cache.TryGetValue(idvendedor, out jObject);
+            ClientInfo.cache.TryGetValue(id, out jObject);
         }
         catch (Exception exception)
         {
@@ -203,16 +203,16 @@ internal sealed class ClientInfo
         return jObject;
     }
 
-    public static void Delete(string idvendedor)
+    public static void Delete(string id)
     {
         try
         {
             ClientInfo.Connect();
-            new SqliteCommand(string.Concat(StringLookup.Get(-886301645), ClientInfo.Escape(idvendedor), StringLookup.Get(-886301556)), ClientInfo.connection).ExecuteNonQuery();
+            new SqliteCommand(string.Concat(StringLookup.Get(-886301645), ClientInfo.Escape(id), StringLookup.Get(-886301556)), ClientInfo.connection).ExecuteNonQuery();
             // The entry and the name that maps to this id are removed only after the delete
             // succeeded.
-            ClientInfo.cache.Remove(idvendedor);
-            ClientInfo.keysByName.Remove(Helpers.FindKeyByValue(ClientInfo.keysByName, idvendedor) ?? string.Empty);
+            ClientInfo.cache.Remove(id);
+            ClientInfo.keysByName.Remove(Helpers.FindKeyByValue(ClientInfo.keysByName, id) ?? string.Empty);
         }
         catch (Exception exception)
         {
@@ -220,29 +220,29 @@ internal sealed class ClientInfo
         }
     }
 
-    public static string FindKeyByName(string vendedor)
+    public static string FindKeyByName(string name)
     {
         string key = string.Empty;
         try
         {
             // Searches the cache only, never the database. Once added, a name keeps its key until
             // Delete.
-            if (!ClientInfo.keysByName.ContainsKey(vendedor))
+            if (!ClientInfo.keysByName.ContainsKey(name))
             {
                 foreach (KeyValuePair<string, JObject> keyValuePair in ClientInfo.cache)
                 {
-                    if (!vendedor.Equals((keyValuePair.Value.GetValue(StringLookup.Get(-886302491))).ToString()))
+                    if (!name.Equals((keyValuePair.Value.GetValue(StringLookup.Get(-886302491))).ToString()))
                     {
                         continue;
                     }
                     // When records share the name, the first one's key is kept.
-                    ClientInfo.keysByName.Add(vendedor, (keyValuePair.Value.GetValue(StringLookup.Get(-886302918))).ToString());
+                    ClientInfo.keysByName.Add(name, (keyValuePair.Value.GetValue(StringLookup.Get(-886302918))).ToString());
                     break;
                 }
             }
             // Sets key to null when no record matched, so callers get null rather than
             // string.Empty.
-            ClientInfo.keysByName.TryGetValue(vendedor, out key);
+            ClientInfo.keysByName.TryGetValue(name, out key);
         }
         catch (Exception exception)
         {
@@ -251,7 +251,7 @@ internal sealed class ClientInfo
         return key;
     }
 
-    public static void ClearRecords(string idvendedor)
+    public static void ClearRecords(string id)
     {
         try
         {
@@ -259,7 +259,7 @@ internal sealed class ClientInfo
             new SqliteCommand(StringLookup.Get(-886301214), ClientInfo.connection).ExecuteNonQuery();
             // Runs only if the first command succeeded. Neither the cache nor keysByName changes
             // here.
-            new SqliteCommand(string.Concat(StringLookup.Get(-886301241), ClientInfo.Escape(idvendedor), StringLookup.Get(-886301442)), ClientInfo.connection).ExecuteNonQuery();
+            new SqliteCommand(string.Concat(StringLookup.Get(-886301241), ClientInfo.Escape(id), StringLookup.Get(-886301442)), ClientInfo.connection).ExecuteNonQuery();
         }
         catch (Exception exception)
         {
@@ -267,14 +267,14 @@ internal sealed class ClientInfo
         }
     }
 
-    public static bool SetField(string idvendedor, string mac)
+    public static bool SetField(string id, string mac)
     {
         try
         {
             ClientInfo.Connect();
-            // idvendedor goes before the middle fragment and mac after it, the reverse of Update's
+            // id goes before the middle fragment and mac after it, the reverse of Update's
             // order around the same fragment.
-            new SqliteCommand(string.Concat(new string[] { StringLookup.Get(-886301261), ClientInfo.Escape(idvendedor), StringLookup.Get(-886301524), ClientInfo.Escape(mac), StringLookup.Get(-886301556) }), ClientInfo.connection).ExecuteNonQuery();
+            new SqliteCommand(string.Concat(new string[] { StringLookup.Get(-886301261), ClientInfo.Escape(id), StringLookup.Get(-886301524), ClientInfo.Escape(mac), StringLookup.Get(-886301556) }), ClientInfo.connection).ExecuteNonQuery();
         }
         catch (Exception exception)
         {
@@ -305,13 +305,13 @@ internal sealed class ClientInfo
         return str;
     }
 
-    public static string ReadValue(string idvendedor)
+    public static string ReadValue(string id)
     {
         string str = string.Empty;
         try
         {
             ClientInfo.Connect();
-            using SqliteDataReader sqliteDataReader = new SqliteCommand(string.Concat(StringLookup.Get(-886301368), ClientInfo.Escape(idvendedor), StringLookup.Get(-886301556)), ClientInfo.connection).ExecuteReader();
+            using SqliteDataReader sqliteDataReader = new SqliteCommand(string.Concat(StringLookup.Get(-886301368), ClientInfo.Escape(id), StringLookup.Get(-886301556)), ClientInfo.connection).ExecuteReader();
             if (sqliteDataReader.Read())
             {
                 str = (sqliteDataReader[StringLookup.Get(-886301434)]).ToString();
