@@ -103,7 +103,7 @@ internal sealed class ClientInfo
         {
             // If the field is absent, GetValue gives null and ToString throws, so the record is
             // only logged and not saved.
-            if (!string.IsNullOrEmpty((entry.GetValue(StringLookup.Get(-886303064))).ToString()))
+            if (!string.IsNullOrEmpty(entry.GetValue(StringLookup.Get(-886303064)).ToString()))
             {
                 // GetDriverJson needs the cache built by GetDictDriver; when it is still null,
                 // GetDriverJson returns null and the cache write below throws.
@@ -165,7 +165,7 @@ internal sealed class ClientInfo
                 using SqliteDataReader sqliteDataReader = new SqliteCommand(StringLookup.Get(-886301548), ClientInfo.connection).ExecuteReader();
                 while (sqliteDataReader.Read())
                 {
-                    ClientInfo.cache.Add((sqliteDataReader[StringLookup.Get(-886302918)]).ToString(), JObject.Parse((sqliteDataReader[StringLookup.Get(-886301577)]).ToString()));
+                    ClientInfo.cache.Add(sqliteDataReader[StringLookup.Get(-886302918)].ToString(), JObject.Parse(sqliteDataReader[StringLookup.Get(-886301577)].ToString()));
                 }
             }
         }
@@ -190,7 +190,7 @@ internal sealed class ClientInfo
                 {
                     // Stored under the key read from the row; if it differs from id, the
                     // lookup below still returns null.
-                    ClientInfo.cache.Add((sqliteDataReader[StringLookup.Get(-886302918)]).ToString(), JObject.Parse((sqliteDataReader[StringLookup.Get(-886301577)]).ToString()));
+                    ClientInfo.cache.Add(sqliteDataReader[StringLookup.Get(-886302918)].ToString(), JObject.Parse(sqliteDataReader[StringLookup.Get(-886301577)].ToString()));
                 }
             }
             // Misses are not cached, so each lookup of an absent id queries the database again.
@@ -231,12 +231,12 @@ internal sealed class ClientInfo
             {
                 foreach (KeyValuePair<string, JObject> keyValuePair in ClientInfo.cache)
                 {
-                    if (!name.Equals((keyValuePair.Value.GetValue(StringLookup.Get(-886302491))).ToString()))
+                    if (!name.Equals(keyValuePair.Value.GetValue(StringLookup.Get(-886302491)).ToString()))
                     {
                         continue;
                     }
                     // When records share the name, the first one's key is kept.
-                    ClientInfo.keysByName.Add(name, (keyValuePair.Value.GetValue(StringLookup.Get(-886302918))).ToString());
+                    ClientInfo.keysByName.Add(name, keyValuePair.Value.GetValue(StringLookup.Get(-886302918)).ToString());
                     break;
                 }
             }
@@ -295,7 +295,7 @@ internal sealed class ClientInfo
             if (sqliteDataReader.Read())
             {
                 // A database NULL becomes string.Empty through DBNull.ToString.
-                str = (sqliteDataReader[StringLookup.Get(-886301315)]).ToString();
+                str = sqliteDataReader[StringLookup.Get(-886301315)].ToString();
             }
         }
         catch (Exception exception)
@@ -314,7 +314,7 @@ internal sealed class ClientInfo
             using SqliteDataReader sqliteDataReader = new SqliteCommand(string.Concat(StringLookup.Get(-886301368), ClientInfo.Escape(id), StringLookup.Get(-886301556)), ClientInfo.connection).ExecuteReader();
             if (sqliteDataReader.Read())
             {
-                str = (sqliteDataReader[StringLookup.Get(-886301434)]).ToString();
+                str = sqliteDataReader[StringLookup.Get(-886301434)].ToString();
             }
         }
         catch (Exception exception)
