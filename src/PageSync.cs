@@ -25,9 +25,9 @@ internal sealed class PageSync
         try
         {
             nativeBridge = new NativeBridge();
-            ((ICoreScannerEvents)nativeBridge).BarcodeEvent += StampEntries;
-            ((ICoreScannerEvents)nativeBridge).PNPEvent += ScheduleRetry;
-            ((ICoreScannerEvents)nativeBridge).ScanRMDEvent += HandleStatusCode;
+            nativeBridge.BarcodeEvent += StampEntries;
+            nativeBridge.PNPEvent += ScheduleRetry;
+            nativeBridge.ScanRMDEvent += HandleStatusCode;
             IsEnabled = true;
             SyncPages(false);
         }
@@ -37,12 +37,12 @@ internal sealed class PageSync
         }
     }
 
-    public static void ScheduleRetry(short shostType, ref string host)
+    public static void ScheduleRetry(short eventType, ref string data)
     {
         try
         {
-            Helpers.LogInfo(log, "startup :" + shostType.ToString());
-            if (shostType == 0)
+            Helpers.LogInfo(log, "startup :" + eventType.ToString());
+            if (eventType == 0)
             {
                 Helpers.LogInfo(log, "In case of RSMToolApp is unreachable or connection is broken");
                 System.Threading.Thread.Sleep(2000);
@@ -59,37 +59,37 @@ internal sealed class PageSync
         }
     }
 
-    public static void HandleStatusCode(short shostType, ref string host)
+    public static void HandleStatusCode(short eventType, ref string data)
     {
         try
         {
-            Helpers.LogInfo(log, "Exception :" + shostType.ToString());
-            if (shostType == 11)
+            Helpers.LogInfo(log, "Exception :" + eventType.ToString());
+            if (eventType == 11)
             {
                 Helpers.LogInfo(log, "In case of RSMToolApp is unreachable");
             }
-            else if (shostType == 12)
+            else if (eventType == 12)
             {
                 Helpers.LogInfo(log, "In case of RSMToolApp is reachable but connection refused");
             }
-            else if (shostType == 13)
+            else if (eventType == 13)
             {
                 Helpers.LogInfo(log, "In case of RSMToolApp is reachable but connection broken or data stream null");
             }
-            else if (shostType == 14)
+            else if (eventType == 14)
             {
                 Helpers.LogInfo(log, "In case of connection time out");
             }
-            else if (shostType == 15)
+            else if (eventType == 15)
             {
                 Helpers.LogInfo(log, "In case of service exception");
-                ApplyResponse(host);
+                ApplyResponse(data);
             }
-            else if (shostType == 16)
+            else if (eventType == 16)
             {
                 Helpers.LogInfo(log, "In case of registry property value is empty");
             }
-            Helpers.LogInfo(log, "Details :" + host);
+            Helpers.LogInfo(log, "Details :" + data);
         }
         catch (Exception ex)
         {
@@ -97,18 +97,18 @@ internal sealed class PageSync
         }
     }
 
-    public static void ApplyResponse(string XMLTag)
+    public static void ApplyResponse(string xml)
     {
         try
         {
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(XMLTag);
-            string host = doc.SelectSingleNode("/zsb/key").InnerText;
+            doc.LoadXml(xml);
+            string key = doc.SelectSingleNode("/zsb/key").InnerText;
             int status = int.Parse(doc.SelectSingleNode("/zsb/Status").InnerText);
             if (status == 0)
             {
                 Helpers.LogInfo(log, "On finish scan ..");
-                SendRequest(host);
+                SendRequest(key);
             }
         }
         catch (Exception ex)
@@ -117,29 +117,28 @@ internal sealed class PageSync
         }
     }
 
-    public static void StampEntries(short shostType, ref string host)
+    public static void StampEntries(short eventType, ref string data)
     {
         try
         {
-            Helpers.LogInfo(log, "ZBS Core SDK event :" + shostType.ToString());
-            if (shostType == 1)
+            Helpers.LogInfo(log, "ZBS Core SDK event :" + eventType.ToString());
+            if (eventType == 1)
             {
-                string scandatafrombar = string.Empty;
+                string scanData = string.Empty;
                 XmlDocument doc = new XmlDocument();
-                doc.LoadXml(host);
+                doc.LoadXml(data);
                 foreach (XmlNode deviceReport in doc.SelectNodes("/zsb/device"))
                 {
-                    scandatafrombar = deviceReport["scandata"].InnerText.Trim();
+                    scanData = deviceReport["scandata"].InnerText.Trim();
                     if (deviceReport["deviceClass"].InnerText.Trim().ToLower().StartsWith("smartphone"))
                     {
-                        scandatafrombar = FindSectionAlias(scandatafrombar);
+                        scanData = FindSectionAlias(scanData);
                     }
-                    JObject driverOBj = ClientInfo.GetDriverJson(scandatafrombar);
-                    if (driverOBj != null)
+                    JObject driver = ClientInfo.GetDriverJson(scanData);
+                    if (driver != null)
                     {
-                        DateTime scanTime = DateTime.Now;
-                        driverOBj["dateTime"] = scanTime;
-                        ClientInfo.UpdateDriver(scandatafrombar, driverOBj);
+                        driver["dateTime"] = DateTime.Now;
+                        ClientInfo.UpdateDriver(scanData, driver);
                     }
                 }
             }
@@ -150,9 +149,9 @@ internal sealed class PageSync
         }
     }
 
-    public static void CallNative(int eventType, ref string serviceOutput, out string scandata, out int status)
+    public static void CallNative(int opcode, ref string request, out string output, out int status)
     {
-        scandata = string.Empty;
+        output = string.Empty;
         status = -1;
         if (IsEnabled)
         {
@@ -160,11 +159,11 @@ internal sealed class PageSync
             {
                 if (!AppConfig.AutoUpdate)
                 {
-                    ((ICoreScanner)nativeBridge).ExecuteCommand(eventType, ref serviceOutput, out scandata, out status);
+                    nativeBridge.ExecuteCommand(opcode, ref request, out output, out status);
                 }
                 else
                 {
-                    ((ICoreScanner)nativeBridge).GetDeviceInfo(eventType, ref serviceOutput, out status);
+                    nativeBridge.GetDeviceInfo(opcode, ref request, out status);
                 }
             }
             catch (Exception ex)
@@ -188,13 +187,12 @@ internal sealed class PageSync
             string key;
             int status;
             List<string> activeKeys;
-            DateTime now;
             short count = 0;
             status = -1;
             scannerIds = new int[255];
             try
             {
-                ((ICoreScanner)nativeBridge).GetDeviceList(out count, scannerIds, out xml, out status);
+                nativeBridge.GetDeviceList(out count, scannerIds, out xml, out status);
                 if (AppConfig.GetVerbose())
                 {
                     xml = StringLookup.Get(-886303520);
@@ -202,7 +200,7 @@ internal sealed class PageSync
                 for (attempt = 0; !HasRequiredFields(xml) && attempt <= 5; attempt++)
                 {
                     Helpers.LogInfo(log, StringLookup.Get(-886303442));
-                    ((ICoreScanner)nativeBridge).GetDeviceList(out count, scannerIds, out xml, out status);
+                    nativeBridge.GetDeviceList(out count, scannerIds, out xml, out status);
                 }
                 if (!HasRequiredFields(xml))
                 {
@@ -228,8 +226,7 @@ internal sealed class PageSync
                                 if (staleEntry != null)
                                 {
                                     staleEntry[StringLookup.Get(-886303006)] = StringLookup.Get(-886302992);
-                                    now = DateTime.UtcNow;
-                                    staleEntry["lastMessageReceivedFromDevice"] = now.ToString();
+                                    staleEntry["lastMessageReceivedFromDevice"] = DateTime.UtcNow.ToString();
                                     ClientInfo.UpdateDriver(staleKey, staleEntry);
                                     MqttClientManager.ReportClientStatus(staleEntry);
                                 }
@@ -261,8 +258,7 @@ internal sealed class PageSync
                                 entry = ClientInfo.GetDriverJson(activeKey);
                                 if (entry != null)
                                 {
-                                    now = DateTime.UtcNow;
-                                    entry["lastMessageReceivedFromDevice"] = now.ToString();
+                                    entry["lastMessageReceivedFromDevice"] = DateTime.UtcNow.ToString();
                                     entry[StringLookup.Get(-886303006)] = StringLookup.Get(-886303095);
                                     entry[StringLookup.Get(-886303064)] = address;
                                     entry[StringLookup.Get(-886303074)] = key;
@@ -316,8 +312,7 @@ internal sealed class PageSync
     {
         try
         {
-            dynamic section;
-            bool isEmpty;
+            Dictionary<string, string> section;
             string deviceClass = string.Empty;
             string id, friendlyName, sectionClass, key, sectionName, sectionLabel, sectionKey;
             string serialNo = string.Empty;
@@ -382,13 +377,11 @@ internal sealed class PageSync
                             sectionLabel = section[StringLookup.Get(-886302828)];
                             sectionClass = section[StringLookup.Get(-886302877)];
                             sectionName = section[StringLookup.Get(-886302853)];
-                            isEmpty = string.IsNullOrEmpty(id);
-                            if (isEmpty && !string.IsNullOrEmpty(section[StringLookup.Get(-886302930)]))
+                            if (string.IsNullOrEmpty(id) && !string.IsNullOrEmpty(section[StringLookup.Get(-886302930)]))
                             {
                                 id = section[StringLookup.Get(-886302930)];
                             }
-                            isEmpty = string.IsNullOrEmpty(friendlyName);
-                            if (isEmpty && !string.IsNullOrEmpty(section[StringLookup.Get(-886302924)]))
+                            if (string.IsNullOrEmpty(friendlyName) && !string.IsNullOrEmpty(section[StringLookup.Get(-886302924)]))
                             {
                                 friendlyName = section[StringLookup.Get(-886302924)];
                             }
@@ -669,15 +662,14 @@ internal sealed class PageSync
         }
     }
 
-    public static void SendRequest(string host)
+    public static void SendRequest(string key)
     {
         try
         {
-            int eventType = 5014;
             string output;
             int status;
-            string request = StringLookup.Get(-886302282) + host + StringLookup.Get(-886302368);
-            CallNative(eventType, ref request, out output, out status);
+            string request = StringLookup.Get(-886302282) + key + StringLookup.Get(-886302368);
+            CallNative(5014, ref request, out output, out status);
         }
         catch (Exception ex)
         {
@@ -706,12 +698,12 @@ internal sealed class PageSync
         string retValue = null;
         try
         {
-            Dictionary<string, string> vehicle;
+            Dictionary<string, string> section;
             string key;
             foreach (KeyValuePair<string, Dictionary<string, string>> keyValuePair in sectionsByIndex)
             {
-                vehicle = keyValuePair.Value;
-                if (serialNumber.Equals(vehicle[StringLookup.Get(-886302853)]))
+                section = keyValuePair.Value;
+                if (serialNumber.Equals(section[StringLookup.Get(-886302853)]))
                 {
                     key = keyValuePair.Key;
                     retValue = Helpers.FindKeyByValue(sectionAliases, key);
