@@ -212,12 +212,12 @@ internal sealed class Helpers
         return true;
     }
 
-    public static string FindKeyByValue(Dictionary<string, string> stringstringDictionary, string value)
+    public static string FindKeyByValue(Dictionary<string, string> dictionary, string value)
     {
         string findKey = null;
         try
         {
-            foreach (KeyValuePair<string, string> pair in stringstringDictionary)
+            foreach (KeyValuePair<string, string> pair in dictionary)
             {
                 if (EqualityComparer<string>.Default.Equals(pair.Value, value))
                 {
@@ -256,10 +256,9 @@ internal sealed class Helpers
             byte[] iv = Encoding.ASCII.GetBytes(GetProductNameSeed());
             byte[] buffer;
             ICryptoTransform encryptor = new DESCryptoServiceProvider().CreateEncryptor(key, iv);
-            CryptoStreamMode CSMWrite = CryptoStreamMode.Write;
             using (MemoryStream ms = new MemoryStream())
             {
-                using (CryptoStream cs = new CryptoStream(ms, encryptor, CSMWrite))
+                using (CryptoStream cs = new CryptoStream(ms, encryptor, CryptoStreamMode.Write))
                 {
                     cs.Write(clearBytes, 0, clearBytes.Length);
                     cs.FlushFinalBlock();
@@ -295,14 +294,14 @@ internal sealed class Helpers
         return null;
     }
 
-    public static void LogInfo(ILog jobsLogger, string message)
+    public static void LogInfo(ILog logger, string message)
     {
-        jobsLogger.Info(EncryptToBase64(message));
+        logger.Info(EncryptToBase64(message));
     }
 
-    public static void LogError(ILog jobsLogger, Exception ex)
+    public static void LogError(ILog logger, Exception ex)
     {
-        jobsLogger.Error(EncryptToBase64(ex.ToString()));
+        logger.Error(EncryptToBase64(ex.ToString()));
     }
 
     public static string GetShortId()
